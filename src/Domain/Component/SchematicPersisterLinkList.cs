@@ -8,7 +8,7 @@ namespace RalnoTo.Questor.Domain.Component
 	/// SchematicPersisterLinkList is a hashtable of all the SchematicPersisterLink ID keyvalued
 	/// </summary>
 	[XmlDefault(Ignore = true)]
-	public class SchematicPersisterLinkList : IPersistable
+	public class SchematicPersisterLinkList : IPersistable, IEnumerable, IEnumerator
 	{
 		private const string VERSION = "1.0";
 		private string _version;

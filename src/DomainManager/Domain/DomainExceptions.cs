@@ -74,4 +74,43 @@ namespace RalnoTo.Questor.Domain
                 @"Database was created by QUE$TOR v" + _MajorVersion.ToString() + @"." + _MinorVersion.ToString());
 		}
 	}
+
+	/// <summary>
+	/// Exception type thrown when the object model of a project cannot be loaded or rebuilt
+	/// </summary>
+	public class DomainException : ApplicationException
+	{
+        public DomainException(string Message, Exception innerException) : base(Message, innerException) { }
+	}
+
+	/// <summary>
+	/// Exception type thrown when a project may not be opened, as when a licence is refused
+	/// </summary>
+	public class DomainOpenProjectException : ApplicationException
+	{
+        public DomainOpenProjectException(string Message) : base(Message) { }
+	}
+
+	/// <summary>
+	/// Exception types thrown when a project cannot be saved
+	/// </summary>
+	public class DomainSaveProjectException : ApplicationException
+	{
+        public DomainSaveProjectException(string Message, Exception innerException) : base(Message, innerException) { }
+	}
+
+	public class DomainSaveProjectPathTooLongException : DomainSaveProjectException
+	{
+        public DomainSaveProjectPathTooLongException(string Message, Exception innerException) : base(Message, innerException) { }
+	}
+
+	public class DomainSaveProjectPermissionsException : DomainSaveProjectException
+	{
+        public DomainSaveProjectPermissionsException(string Message, Exception innerException) : base(Message, innerException) { }
+	}
+
+	public class DomainSaveProjectIOException : DomainSaveProjectException
+	{
+        public DomainSaveProjectIOException(string Message, Exception innerException) : base(Message, innerException) { }
+	}
 }

@@ -66,7 +66,7 @@ namespace RalnoTo.Questor.Domain
             _properties = new Hashtable();
         }
 
-        internal SchedulingComponentPersister(Component component) : this()
+        internal SchedulingComponentPersister(Scheduling.Component component) : this()
         {
             foreach (Activity activity in component.Activities)
             {
@@ -101,7 +101,7 @@ namespace RalnoTo.Questor.Domain
             get { return version; }
         }
 
-        internal void Update(Component component)
+        internal void Update(Scheduling.Component component)
         {
             foreach (Activity activity in component.Activities)
             {
@@ -267,7 +267,7 @@ namespace RalnoTo.Questor.Domain
 
         public SchedulingPersister(Schedule schedule) : this()
         {
-            foreach (Component component in schedule.AllComponents())
+            foreach (Scheduling.Component component in schedule.AllComponents())
             {
                 SchedulingComponentPersister compPersister = new SchedulingComponentPersister(component);
                 _components.Add(component.ID, compPersister);
@@ -327,7 +327,7 @@ namespace RalnoTo.Questor.Domain
 
         public void Update(Schedule schedule)
         {
-            foreach (Component component in schedule.AllComponents())
+            foreach (Scheduling.Component component in schedule.AllComponents())
             {
                 if (_components.Contains(component.ID))
                 {

@@ -50,7 +50,7 @@ internal static class QProjectReader2
         {
             string ProjectVersion = ProjectElementXml.GetAttribute("Version");
             string ApplicationVersion = ApplicationInfo.VersionText;
-            if (QFieldDevProject.CompareVersions(ProjectVersion, ApplicationVersion) == VersionComparison.Older) {
+            if (QFieldDevProject.CompareVersions(ProjectVersion, ApplicationVersion) == VersionComparison.OlderVersion) {
                 var errorMsg = "Projects cannot be opened by versions older than that which they were saved in." + Environment.NewLine;
                 errorMsg += "This project was saved in version " + ProjectVersion + " so cannot be opened in version " + ApplicationVersion + ".";
                 throw new UnsupportedProjectFileFormatException(errorMsg, DomainManager.Instance().ProjectFilename, 
