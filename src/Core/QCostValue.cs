@@ -88,6 +88,7 @@ namespace RalnoTo.Questor.Core
         public double CapexCost { get; set; }
         public double CapexPercentage { get; set; }
         public QUnit QuantityUnit { get; set; }
+        public string CostCentre { get; set; }
         public string QuantityUnitOfMeasure { get; set; }
 
         public bool LockQuantity { get; set; }

@@ -244,6 +244,21 @@ namespace RalnoTo.Questor.DataAccess
         {
         }
 
+        /// <summary>
+        /// The unit rate of a component's line item and its cost centre, or null when the database has none.
+        /// </summary>
+        public DataRow UnitRate(string componentType, string lineItem)
+        {
+            foreach (DataRow row in Table("UnitRates").Rows)
+            {
+                if ((string)row["ComponentType"] == componentType && (string)row["LineItem"] == lineItem)
+                {
+                    return row;
+                }
+            }
+            return null;
+        }
+
         public ContractingStrategyInfo CSInfo
         {
             get { return new ContractingStrategyInfo(Table("ContractingStrategy").Rows[0], Table("CostCentres")); }

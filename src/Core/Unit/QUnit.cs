@@ -10,12 +10,16 @@ namespace RalnoTo.Questor.Core
         None = 0,
         Day = 1,
         Month = 2,
-        Year = 3
+        Year = 3,
+        Metre = 4,
+        Kilometre = 5,
+        Foot = 6
     }
 
     public enum CoreUnitCategoryID
     {
-        Time = 1
+        Time = 1,
+        Length = 2
     }
 
     /// <summary>

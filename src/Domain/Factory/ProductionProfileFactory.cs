@@ -1,0 +1,18 @@
+using RalnoTo.Questor.Domain.Project;
+
+namespace RalnoTo.Questor.Domain.Factory
+{
+    public class ProductionProfileFactory
+    {
+        /// <summary>
+        /// A production profile with the default field-level values and its production calculated.
+        /// </summary>
+        public ProductionProfile Create()
+        {
+            ProductionProfile profile = new ProductionProfile();
+            profile.RefreshFieldLevelDefaults();
+            profile.Recalculate();
+            return profile;
+        }
+    }
+}
