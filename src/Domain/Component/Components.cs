@@ -66,11 +66,19 @@ namespace RalnoTo.Questor.Domain.Component
         {
             foreach (QFieldDevSubProject subProject in new[] { SubProject, DecommSubProject })
             {
-                if (subProject.PersisterComponentValueList != null)
+                if (subProject != null && subProject.PersisterComponentValueList != null)
                 {
                     subProject.PersisterComponentValueList.RemoveAll(proxy => proxy.SubComponentType != SubseaWell.SubType && proxy.SubComponentType != SubseaManifold.SubType);
                 }
             }
+        }
+
+        /// <summary>
+        /// The components of a sub-project; none where a file gave none.
+        /// </summary>
+        private static QFieldDevComponent[] Components(QFieldDevSubProject subProject)
+        {
+            return subProject != null ? subProject.Components : new QFieldDevComponent[0];
         }
 
         /// <summary>
@@ -80,14 +88,14 @@ namespace RalnoTo.Questor.Domain.Component
         {
             int wells = 0;
             double capex = 0;
-            foreach (QFieldDevComponent subComponent in SubProject.Components)
+            foreach (QFieldDevComponent subComponent in Components(SubProject))
             {
                 subComponent.CalculateMeOnly();
                 capex += subComponent.CapexCost;
                 wells += subComponent is SubseaWell ? 1 : 0;
             }
             double decomm = 0;
-            foreach (QFieldDevComponent subComponent in DecommSubProject.Components)
+            foreach (QFieldDevComponent subComponent in Components(DecommSubProject))
             {
                 subComponent.CalculateMeOnly();
                 decomm += subComponent.DecommCost;

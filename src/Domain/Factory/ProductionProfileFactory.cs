@@ -10,7 +10,6 @@ namespace RalnoTo.Questor.Domain.Factory
         public ProductionProfile Create()
         {
             ProductionProfile profile = new ProductionProfile();
-            profile.RefreshFieldLevelDefaults();
             profile.Recalculate();
             return profile;
         }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using RalnoTo.Common.Persistence;
+using RalnoTo.Common.Persistence.Attribute.Xml;
 using RalnoTo.Questor.Core;
 using RalnoTo.Questor.Domain.Component;
 
@@ -11,7 +14,8 @@ namespace RalnoTo.Questor.Domain.Project
     /// over the years to plateau, the plateau, and a linear decline to the end of field life, scaled so
     /// that the field produces its reserves (oil in MMbbl, gas in Bscf).
     /// </summary>
-    public class ProductionProfile : IVersionCompatibilityMissingQValue
+    [XmlDefault(Ignore = true)]
+    public class ProductionProfile : IVersionCompatibilityMissingQValue, IPersistable
     {
         private const double DaysPerYear = 365.25;
 
@@ -71,11 +75,30 @@ namespace RalnoTo.Questor.Domain.Project
             _properties.Add(new QValue("Terrain", new QEnumOptions("Flat", "Hilly", "Mountainous")));
             _properties.Add(new QValue("OilProduction", QValueType.RealArray));
             _properties.Add(new QValue("GasProduction", QValueType.RealArray));
+            RefreshFieldLevelDefaults();
         }
 
         public QProperties Properties
         {
             get { return _properties; }
+        }
+
+        /// <summary>
+        /// The properties as a version 8.2 file holds them: QValueProxy by name.
+        /// </summary>
+        [XmlElement("Properties")]
+        public Hashtable PersistedProperties
+        {
+            get
+            {
+                Hashtable properties = new Hashtable();
+                foreach (QValue value in _properties)
+                {
+                    properties.Add(value.Name, new QValueProxy(value));
+                }
+                return properties;
+            }
+            set { _properties.UpdateProperties(value); }
         }
 
         internal QFieldDevProject Project { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using RalnoTo.Common.Persistence.Attribute.Xml;
 using RalnoTo.Questor.Domain.Component;
 using RalnoTo.Questor.Domain.Component.ProjectCosts;
 using RalnoTo.Questor.Licensing;
@@ -25,7 +26,9 @@ namespace RalnoTo.Questor.Domain.Project
 
         #region Properties
 
+        [XmlElement("Name")]
         public string Name { get; set; }
+        [XmlElement("TopLeft")]
         public string TopLeft { get; set; }
         public string FilePath { get; set; }
         public ProjectCosts ProjectCost { get; set; }
@@ -37,6 +40,7 @@ namespace RalnoTo.Questor.Domain.Project
         public object Scheduling { get; set; }
         public object Notes { get; set; }
 
+        [XmlElement("FieldDevProfile")]
         public ProductionProfile FieldDevProfile
         {
             get { return _fieldDevProfile; }

@@ -1,12 +1,15 @@
 using System.Collections.Generic;
+using RalnoTo.Common.Persistence;
+using RalnoTo.Common.Persistence.Attribute.Xml;
 using RalnoTo.Questor.Domain.Component;
 
 namespace RalnoTo.Questor.Domain.Project
 {
     /// <summary>
-    /// Components and the links between them.
+    /// Components and the links between them. Persisted (version 8.2 files) as component proxies.
     /// </summary>
-    public class QProject
+    [XmlDefault(Ignore = true)]
+    public class QProject : IPersistable
     {
         private List<QFieldDevComponent> _components = new List<QFieldDevComponent>();
 
@@ -18,6 +21,7 @@ namespace RalnoTo.Questor.Domain.Project
         /// <summary>
         /// The components read from a file before they are built, or null.
         /// </summary>
+        [XmlElement("Components")]
         public List<QfdcPersisterProxy> PersisterComponentValueList { get; set; }
 
         protected void Add(QFieldDevComponent component)
@@ -79,6 +83,7 @@ namespace RalnoTo.Questor.Domain.Project
             Name = name;
         }
 
+        [XmlElement("Name")]
         public string Name { get; set; }
 
         public QFieldDevComponent[] SubComponents
