@@ -28,24 +28,17 @@ namespace RalnoTo.Questor.Core
     public class QUnit
     {
         private QUnitID _id;
-        private string _abbreviation;
         private double _factor;
 
-        public QUnit(QUnitID id, string abbreviation, double factor)
+        public QUnit(QUnitID id, double factor)
         {
             _id = id;
-            _abbreviation = abbreviation;
             _factor = factor;
         }
 
         public QUnitID ID
         {
             get { return _id; }
-        }
-
-        public string Abbreviation
-        {
-            get { return _abbreviation; }
         }
 
         public double ToBase(double value)

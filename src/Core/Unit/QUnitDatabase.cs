@@ -13,8 +13,8 @@ namespace RalnoTo.Questor.Core.Unit
 
         private static readonly Dictionary<CoreUnitCategoryID, QUnitCategory> _categories = new Dictionary<CoreUnitCategoryID, QUnitCategory>
         {
-            { CoreUnitCategoryID.Time, new QUnitCategory(CoreUnitCategoryID.Time, new QUnit(QUnitID.Day, "days", 1), new QUnit(QUnitID.Month, "months", DaysPerYear / 12), new QUnit(QUnitID.Year, "years", DaysPerYear)) },
-            { CoreUnitCategoryID.Length, new QUnitCategory(CoreUnitCategoryID.Length, new QUnit(QUnitID.Metre, "m", 1), new QUnit(QUnitID.Kilometre, "km", 1000), new QUnit(QUnitID.Foot, "ft", 0.3048)) }
+            { CoreUnitCategoryID.Time, new QUnitCategory(CoreUnitCategoryID.Time, new QUnit(QUnitID.Day, 1), new QUnit(QUnitID.Month, DaysPerYear / 12), new QUnit(QUnitID.Year, DaysPerYear)) },
+            { CoreUnitCategoryID.Length, new QUnitCategory(CoreUnitCategoryID.Length, new QUnit(QUnitID.Metre, 1), new QUnit(QUnitID.Kilometre, 1000), new QUnit(QUnitID.Foot, 0.3048)) }
         };
 
         public static QUnitCategory Category(CoreUnitCategoryID id)

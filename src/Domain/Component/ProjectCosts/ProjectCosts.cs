@@ -112,13 +112,11 @@ namespace RalnoTo.Questor.Domain.Component.ProjectCosts
     public class ProjectCostItem
     {
         private ProjectCosts _owner;
-        private ProjectCostType _type;
         private QProperties _properties = new QProperties();
 
         public ProjectCostItem(ProjectCosts owner, ProjectCostType type)
         {
             _owner = owner;
-            _type = type;
             _properties.Add(new QValue("Id", QValueType.Text));
             _properties.Add(new QValue("Enabled", QValueType.Boolean));
             _properties.Add(new QValue("Percentage", QValueType.Real));
@@ -128,11 +126,6 @@ namespace RalnoTo.Questor.Domain.Component.ProjectCosts
         public QProperties Properties
         {
             get { return _properties; }
-        }
-
-        public ProjectCostType Type
-        {
-            get { return _type; }
         }
 
         public string Id
