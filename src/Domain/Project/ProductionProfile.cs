@@ -153,7 +153,7 @@ namespace RalnoTo.Questor.Domain.Project
         public void Recalculate()
         {
             RecalculateProductionProfile();
-            int plateauYear = (int)Math.Round(Years("YearsToPlateau"));
+            int plateauYear = (int)Math.Min(Math.Round(Years("YearsToPlateau")), Math.Round(Years("FieldLife")) - 1);
             double onstreamDays = _properties["OnstreamDays"].ToDouble();
             SetUnlocked("OilPlateauRate", ((double[])_properties["OilProduction"].ToArray())[plateauYear] * 1e6 / onstreamDays);
             SetUnlocked("GasPlateauRate", ((double[])_properties["GasProduction"].ToArray())[plateauYear] * 1e3 / onstreamDays);
