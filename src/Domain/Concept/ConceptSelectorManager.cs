@@ -99,7 +99,6 @@ namespace RalnoTo.Questor.Domain.Concept
                     previous = component;
                 }
                 project.ProjectCost.AdjustToDefaults();
-                project.CalculateAll();
                 return project;
             }
         }
