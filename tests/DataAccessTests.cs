@@ -53,6 +53,8 @@ namespace RalnoTo.Questor.Tests
             Assert.Equal(DataFile("NorthSea.qfc"), _manager.GetQuestorCostDBFilename("North Sea", true));
             Assert.Equal(DataFile("OffshoreEurope.qft"), _manager.GetQuestorTechDBFilename("Norway", true, true));
             Assert.Equal("Onshore Europe", _manager.GetQuestorTechDBName("Norway", false, true));
+            Assert.Null(_manager.GetQuestorTechDBFilename("Atlantis", true, true));
+            Assert.Null(_manager.GetQuestorCostDBFilename("Atlantis", true));
             Assert.Equal(new[] { "North Sea", null }, _manager.DefaultContractingStrategyOffshore(new[] { "Installation", "Construction" }, "Norway"));
             Assert.Equal(new[] { "Europe Onshore" }, _manager.DefaultContractingStrategyOnshore(new[] { "Equipment" }, "Norway"));
         }

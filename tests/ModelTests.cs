@@ -78,6 +78,9 @@ namespace RalnoTo.Questor.Tests
             }
             Assert.Equal(6, project.Components.Select(component => component.ID).Distinct().Count());
             Assert.Equal(160000 * (300 + 500), project.Components.Last().CapexCost, 3);
+            project.DecommissioningDefaultsLngRegas.Properties["DecommPercentage"].SetValue(7.0);
+            project.Components.Last().CalculateMeOnly();
+            Assert.Equal(0.07 * project.Components.Last().CapexCost, project.Components.Last().DecommCost, 3);
 
             QFieldDevComponent shown = null;
             QFieldDevComponent linkEnd = null;

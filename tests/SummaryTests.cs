@@ -78,15 +78,23 @@ namespace RalnoTo.Questor.Tests
             XElement capex = summary.Element("InvestmentProfile").Elements("Section").Single(s => (string)s.Attribute("Name") == "Capex");
             Assert.Equal(project.GetTotalCapexCosts(), Number(capex, "Total"), 3);
 
+            _manager.CloneComponent(pipeline);
             personnel.Properties["Value"].SetValue(2e6);
             TestProjects.Properties(pipeline)["Length"].Parse("20", true);
             project.FieldDevProfile.Properties["GasReserves"].Parse("600", true);
             project.FieldDevProfile.RecalculateProductionProfile();
+            _manager.CreateComponent(ComponentType.Pipeline, "Added", project, null);
+            TestProjects.Properties(project.Components[0])["GhostCapex"].Parse("True", true);
             project.CalculateAll();
             XElement changed = SaveAndReadSummary(project);
             Assert.Equal(2e6 * 19 + 3e6, Number(changed.Element("OpexSummary").Elements("Cost").First(), "TotalCost"), 3);
             Assert.Equal(pipeline.CapexCost, Number(changed.Element("Components").Elements("Component").Single(c => (string)c.Attribute("Name") == pipeline.Name).Element("Costs"), "TotalCost"), 3);
             Assert.Equal(200, double.Parse((string)changed.Element("Boe"), CultureInfo.InvariantCulture), 6);
+            Assert.Equal(3, changed.Element("SchedulingSummary").Elements("Component").Count());
+            capex = changed.Element("InvestmentProfile").Elements("Section").Single(s => (string)s.Attribute("Name") == "Capex");
+            Assert.Equal(project.GetTotalCapexCosts(), Number(capex, "Total"), 3);
+            QFieldDevComponent restored = _manager.UndoChanges(pipeline, project);
+            Assert.Equal(restored.CapexCost, schedule.AllComponents()[1].Cost, 3);
         }
 
         [Fact]

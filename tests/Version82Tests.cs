@@ -27,7 +27,8 @@ namespace RalnoTo.Questor.Tests
         }
 
         /// <summary>
-        /// A version 8.2 project file: a subsea with a well, linked to a pipeline with a locked unit rate.
+        /// A version 8.2 project file: a subsea with a well, linked to a pipeline with a locked unit rate; its
+        /// profile holds the concept under the old name DevelopmentConcept.
         /// </summary>
         private static string Make82Project(string version)
         {
@@ -44,11 +45,13 @@ namespace RalnoTo.Questor.Tests
             QFieldDevProject project = new QFieldDevProject();
             project.FieldDevProfile = new ProductionProfile();
             project.FieldDevProfile.Properties["QuestorVersionNumber"].Parse(version, true);
+            project.FieldDevProfile.Properties["ConceptName"].Parse("Old concept", true);
             project.PersisterComponentValueList = new List<QfdcPersisterProxy> { subsea, pipeline };
 
             string folder = FileUtility.CreateTempDirectory();
             string content = Path.Combine(folder, "q8project.xml");
             PersisterFactory.GetPersister(EPersistenceMechanism.Xml).Write(project, LocationFactory.GetFileLocation(content));
+            File.WriteAllText(content, File.ReadAllText(content).Replace(">ConceptName<", ">DevelopmentConcept<"));
             string file = TestProjects.TempFile(".q8");
             QCompression.AddFiles(file, new[] { content });
             return file;
@@ -72,6 +75,7 @@ namespace RalnoTo.Questor.Tests
             QCostValue linepipe = TestProjects.LineItem(pipeline, "Linepipe");
             Assert.True(linepipe.LockUnitRate);
             Assert.Equal(777 * 12 * 1.08, pipeline.CapexCost, 6);
+            Assert.Equal("Old concept", project.FieldDevProfile.Properties["ConceptName"].ToString());
         }
 
         [Fact]

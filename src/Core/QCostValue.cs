@@ -207,7 +207,8 @@ namespace RalnoTo.Questor.Core
         #endregion
 
         /// <summary>
-        /// Puts persisted locked values (QCostValueProxy) back by name, then recomputes the tree.
+        /// Puts persisted locked values (QCostValueProxy) back by name, unlocking the items not among them,
+        /// then recomputes the tree.
         /// </summary>
         public void UpdateCosts(ArrayList persistableCostValues)
         {
@@ -215,6 +216,7 @@ namespace RalnoTo.Questor.Core
             {
                 return;
             }
+            Unlock();
             foreach (QCostValueProxy proxy in persistableCostValues)
             {
                 QCostValue lineItem = Find(proxy.Name);
@@ -224,6 +226,16 @@ namespace RalnoTo.Questor.Core
                 }
             }
             Calculate();
+        }
+
+        private void Unlock()
+        {
+            LockQuantity = LockUnitRate = LockProductivityTerrainFactor = LockManHoursPerUnit = false;
+            LockManHourCostTerrainFactor = LockUnitRatePerManHour = LockCapexCost = LockCapexPercentage = LockTotal = false;
+            foreach (QCostValue lineItem in _lineItems.Values)
+            {
+                lineItem.Unlock();
+            }
         }
 
         private void Apply(QCostValueProxy proxy)

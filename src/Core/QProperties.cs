@@ -42,13 +42,14 @@ namespace RalnoTo.Questor.Core
         }
 
         /// <summary>
-        /// Copies value, unit, lock and comment from persisted proxies (a Hashtable of QValueProxy by name).
+        /// Copies value, unit, lock and comment from persisted proxies (a Hashtable of QValueProxy by name),
+        /// a name that no longer exists to the value that the compatibility gives for it.
         /// </summary>
-        public void UpdateProperties(Hashtable properties)
+        public void UpdateProperties(Hashtable properties, IVersionCompatibilityMissingQValue compatibility = null)
         {
             foreach (DictionaryEntry entry in properties)
             {
-                QValue value = this[(string)entry.Key];
+                QValue value = this[(string)entry.Key] ?? compatibility?.ProvideMissingQValue((string)entry.Key);
                 if (value != null)
                 {
                     ((QValueProxy)entry.Value).Update(value);

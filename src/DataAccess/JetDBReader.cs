@@ -190,7 +190,7 @@ namespace RalnoTo.Questor.DataAccess
         public string GetQuestorTechDBName(string country, bool currentProjectOffshore, bool primaryProjectOffshore)
         {
             DataRow row = FindRow(primaryProjectOffshore ? "DefaultCostDatabasesOffshore" : "DefaultCostDatabasesOnshore", "Country", country);
-            return (string)row[currentProjectOffshore ? "OffshoreTechnicalDatabase" : "OnshoreTechnicalDatabase"];
+            return row == null ? null : (string)row[currentProjectOffshore ? "OffshoreTechnicalDatabase" : "OnshoreTechnicalDatabase"];
         }
 
         public string GetQuestorTechDBFilename(string country, bool currentProjectOffshore, bool primaryProjectOffshore)

@@ -33,6 +33,7 @@ namespace RalnoTo.Questor.Domain.Component
         private List<QCostValueProxy> _deferredCostValues = new List<QCostValueProxy>();
         private List<QCostValueProxy> _deferredDecommCostValues = new List<QCostValueProxy>();
         private List<QCostValueProxy> _deferredDecommDefaultCostValues = new List<QCostValueProxy>();
+        private bool _deferredCostValuesPutBack;
 
         protected QFieldDevComponent(ComponentType componentType, string name, string id, QFieldDevProject project)
         {
@@ -274,14 +275,10 @@ namespace RalnoTo.Questor.Domain.Component
         /// </summary>
         public virtual void CalculateMeOnly()
         {
-            if (_deferredCostValues.Count + _deferredDecommCostValues.Count + _deferredDecommDefaultCostValues.Count > 0)
+            _deferredCostValuesPutBack = _deferredCostValues.Count + _deferredDecommCostValues.Count + _deferredDecommDefaultCostValues.Count > 0;
+            if (_deferredCostValuesPutBack)
             {
-                _costRoot.UpdateCosts(new ArrayList(_deferredCostValues));
-                _decommRoot.UpdateCosts(new ArrayList(_deferredDecommCostValues));
-                _decommDefaultRoot.UpdateCosts(new ArrayList(_deferredDecommDefaultCostValues));
-                _deferredCostValues.Clear();
-                _deferredDecommCostValues.Clear();
-                _deferredDecommDefaultCostValues.Clear();
+                PutBackDeferredCostValues();
             }
 
             foreach (KeyValuePair<QCostValue, Func<double>> quantity in _quantities)
@@ -305,10 +302,25 @@ namespace RalnoTo.Questor.Domain.Component
             }
             if (!_decommDefault.LockCapexPercentage)
             {
-                DecommissioningDefaults defaults = IsOffshore ? _project.DecommissioningDefaultsOffshore : _project.DecommissioningDefaultsOnshore;
+                DecommissioningDefaults defaults = _componentType == ComponentType.REGASIFICATION || _componentType == ComponentType.LNG_TANK
+                    ? _project.DecommissioningDefaultsLngRegas
+                    : IsOffshore ? _project.DecommissioningDefaultsOffshore : _project.DecommissioningDefaultsOnshore;
                 _decommDefault.CapexPercentage = defaults.Properties["DecommPercentage"].ToDouble();
             }
             _decommDefaultRoot.Calculate();
+        }
+
+        /// <summary>
+        /// Leaves the cost items exactly as read: the locked ones put back, all others unlocked.
+        /// </summary>
+        private void PutBackDeferredCostValues()
+        {
+            _costRoot.UpdateCosts(new ArrayList(_deferredCostValues));
+            _decommRoot.UpdateCosts(new ArrayList(_deferredDecommCostValues));
+            _decommDefaultRoot.UpdateCosts(new ArrayList(_deferredDecommDefaultCostValues));
+            _deferredCostValues.Clear();
+            _deferredDecommCostValues.Clear();
+            _deferredDecommDefaultCostValues.Clear();
         }
 
         private double UnitRate(QCostValue lineItem)
@@ -330,10 +342,15 @@ namespace RalnoTo.Questor.Domain.Component
 
         /// <summary>
         /// Puts back the locked cost values read from a file (a container's sub-components' too), then
-        /// recalculates.
+        /// recalculates. Where the calculation before it put back none, the read held no locked item, and
+        /// every item is unlocked.
         /// </summary>
         public void ApplyDeferredCostValues()
         {
+            if (!_deferredCostValuesPutBack)
+            {
+                PutBackDeferredCostValues();
+            }
             CalculateMeOnly();
         }
     }

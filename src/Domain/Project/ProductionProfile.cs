@@ -98,7 +98,7 @@ namespace RalnoTo.Questor.Domain.Project
                 }
                 return properties;
             }
-            set { _properties.UpdateProperties(value); }
+            set { _properties.UpdateProperties(value, this); }
         }
 
         internal QFieldDevProject Project { get; set; }

@@ -144,10 +144,18 @@ namespace RalnoTo.Questor.Domain.Scheduling
             _properties.Add(new QValue("Delay", QValueType.Real, CoreUnitCategoryID.Time)).SetValue(0.0);
             _activities = new[]
             {
-                new Activity(ActivityType.Engineering, "Engineering", 6 * Month, 10, () => component.CapexCost),
-                new Activity(ActivityType.Fabrication, "Fabrication", 12 * Month, 60, () => component.CapexCost),
-                new Activity(ActivityType.Installation, "Installation", 6 * Month, 30, () => component.CapexCost)
+                new Activity(ActivityType.Engineering, "Engineering", 6 * Month, 10, Capex),
+                new Activity(ActivityType.Fabrication, "Fabrication", 12 * Month, 60, Capex),
+                new Activity(ActivityType.Installation, "Installation", 6 * Month, 30, Capex)
             };
+        }
+
+        /// <summary>
+        /// The capex of the component it now follows; none where that is ghosted.
+        /// </summary>
+        private double Capex()
+        {
+            return _component.GhostedCapex ? 0 : _component.CapexCost;
         }
 
         public string ID
@@ -186,6 +194,15 @@ namespace RalnoTo.Questor.Domain.Scheduling
         }
 
         /// <summary>
+        /// Follows the component that now stands under its ID.
+        /// </summary>
+        internal Component Follow(QFieldDevComponent component)
+        {
+            _component = component;
+            return this;
+        }
+
+        /// <summary>
         /// Starts each activity whose start is not locked where the one before it ends (the first at the
         /// sanction, after the component's delay).
         /// </summary>
@@ -210,14 +227,15 @@ namespace RalnoTo.Questor.Domain.Scheduling
     public class Schedule
     {
         private QProperties _properties = new QProperties();
-        private List<Component> _components;
+        private QFieldDevProject _project;
+        private List<Component> _components = new List<Component>();
         private ProjectCostsSchedule _preSanctionCosts;
         private ProjectCostsSchedule _postSanctionCosts;
 
         public Schedule(QFieldDevProject project)
         {
             _properties.Add(new QValue("Sanction", QValueType.Real, CoreUnitCategoryID.Time)).SetValue(365.25);
-            _components = project.Components.Select(component => new Component(component)).ToList();
+            _project = project;
             _preSanctionCosts = new ProjectCostsSchedule(project.ProjectCost.PreSanctionCosts);
             _postSanctionCosts = new ProjectCostsSchedule(project.ProjectCost.PostSanctionCosts);
         }
@@ -237,8 +255,14 @@ namespace RalnoTo.Questor.Domain.Scheduling
             get { return _postSanctionCosts; }
         }
 
+        /// <summary>
+        /// One schedule per component the project holds now; a component keeps its schedule by its ID.
+        /// </summary>
         public Component[] AllComponents()
         {
+            _components = _project.Components
+                .Select(component => _components.Find(schedule => schedule.ID == component.ID)?.Follow(component) ?? new Component(component))
+                .ToList();
             return _components.ToArray();
         }
 
@@ -246,7 +270,7 @@ namespace RalnoTo.Questor.Domain.Scheduling
         {
             double sanction = _properties["Sanction"].ToDouble();
             double end = sanction;
-            foreach (Component component in _components)
+            foreach (Component component in AllComponents())
             {
                 component.Calculate(sanction);
                 end = Math.Max(end, component.Start + component.Duration);
