@@ -19,6 +19,7 @@ namespace RalnoTo.Questor.Tests
             properties.Add(new QValue("Subsea", QValueType.Boolean));
             properties.Add(new QValue("Product", new QEnumOptions("Oil", "Gas")));
             properties.Add(new QValue("Rates", QValueType.RealArray));
+            properties.Add(new QValue("Durations", QValueType.RealArray, CoreUnitCategoryID.Time));
             properties.Add(new QValue("Counts", QValueType.IntegerArray));
             properties.Add(new QValue("Names", QValueType.TextArray));
             properties.Add(new QValue("Flags", QValueType.BooleanArray));
@@ -41,6 +42,8 @@ namespace RalnoTo.Questor.Tests
             properties["Subsea"].Parse("True", true);
             properties["Product"].Parse("1", true);
             properties["Rates"].Parse(new double[] { 1.5, 2.25 });
+            properties["Durations"].ChangeUnit(QUnitID.Month);
+            properties["Durations"].Parse("1!%*2", true);
             properties["Counts"].Parse(new int[] { 3, 4 });
             properties["Names"].Parse(new string[] { "a", "b c" });
             properties["Flags"].Parse(new bool[] { true, false });
@@ -65,6 +68,8 @@ namespace RalnoTo.Questor.Tests
             Assert.True(read["Subsea"].ToBoolean());
             Assert.Equal("Gas", read["Product"].ToString());
             Assert.Equal(new double[] { 1.5, 2.25 }, (double[])read["Rates"].ToArray());
+            Assert.Equal(new double[] { 30.4375, 60.875 }, (double[])read["Durations"].ToArray());
+            Assert.Equal("1!%*2", read["Durations"].ToString(true));
             Assert.Equal(new int[] { 3, 4 }, (int[])read["Counts"].ToArray());
             Assert.Equal(new string[] { "a", "b c" }, (string[])read["Names"].ToArray());
             Assert.Equal(new bool[] { true, false }, (bool[])read["Flags"].ToArray());

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using RalnoTo.Questor.Core;
 using RalnoTo.Questor.Core.Application;
 using RalnoTo.Questor.Domain;
@@ -135,7 +136,9 @@ namespace RalnoTo.Questor.Tests
             DomainManager.WriteComponent(pipeline, file);
             QFieldDevComponent other = _manager.CreateComponent(ComponentType.Pipeline, "Other", project, null);
             DomainManager.ReadComponent(other, file);
+            other.ForceCoster();
             other.CalculateMeOnly();
+            other.ApplyDeferredCostValues();
 
             Assert.Equal(25000, TestProjects.Properties(other)["Length"].ToDouble(), 9);
             Assert.True(TestProjects.LineItem(other, "Linepipe").LockQuantity);
@@ -157,8 +160,13 @@ namespace RalnoTo.Questor.Tests
             string file = TestProjects.TempFile(".udc");
 
             QProjectWriter.WriteUserDefinedComponent(subsea, file, "My subsea");
+            XDocument udc = XDocument.Load(file);
+            udc.Root.Element("QCE").Add(new XElement("LineItem", new XAttribute("Name", "Retired"), new XElement("Cost", "1"),
+                new XElement("LineItem", new XAttribute("Name", "Umbilical"), new XElement("Cost", "2"))));
+            udc.Save(file);
             QFieldDevComponent read = _manager.CreateComponent(ComponentType.Subsea, "Read", project, null);
             new QProjectReader().ReadUserDefinedComponent(file, read);
+            File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             read.CalculateMeOnly();
 
             Assert.Equal(3000, TestProjects.Properties(read)["UmbilicalLength"].ToDouble(), 9);

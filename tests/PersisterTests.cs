@@ -9,6 +9,11 @@ namespace RalnoTo.Questor.Tests
 {
     public class PersisterTests
     {
+        public class Readings : IPersistable
+        {
+            public double[] Values { get; set; }
+        }
+
         private static T WriteAndRead<T>(IPersistable persistable)
         {
             string file = Path.GetTempFileName();
@@ -55,6 +60,7 @@ namespace RalnoTo.Questor.Tests
             Assert.Equal(1, readInfoBoxes.Count);
             Assert.Equal("a note", readInfoBoxes[0].Comment);
             Assert.Equal(7, readInfoBoxes[0].OffsetX);
+            Assert.Equal(new double[] { 1.5, 2 }, WriteAndRead<Readings>(new Readings { Values = new double[] { 1.5, 2 } }).Values);
         }
     }
 }

@@ -8,6 +8,7 @@ using FarPoint.Win.Spread;
 using RalnoTo.Questor.Core;
 using RalnoTo.Questor.Domain;
 using RalnoTo.Questor.Domain.Component;
+using RalnoTo.Questor.Domain.Economics;
 using RalnoTo.Questor.Domain.Persistence;
 using RalnoTo.Questor.Domain.Project;
 using RalnoTo.Questor.Domain.Scheduling;
@@ -67,7 +68,7 @@ namespace RalnoTo.Questor.Tests
             Assert.Equal(100 + 200 / 6.0, double.Parse((string)summary.Element("Boe"), CultureInfo.InvariantCulture), 6);
             XElement pipelineCosts = summary.Element("Components").Elements("Component").Single(c => (string)c.Attribute("Name") == pipeline.Name).Element("Costs");
             Assert.Equal(pipeline.CapexCost, Number(pipelineCosts, "TotalCost"), 3);
-            Assert.Equal(12, Number(pipelineCosts.Elements("SubCost").Single(c => (string)c.Attribute("Name") == "Linepipe"), "Cost"), 9);
+            Assert.Equal(12e6, Number(pipelineCosts.Elements("SubCost").Single(c => (string)c.Attribute("Name") == "Linepipe"), "Cost"), 3);
             XElement grandTotal = summary.Element("OpexSummary").Elements("Cost").First();
             Assert.Equal(1e6 * 19 + 3e6, Number(grandTotal, "TotalCost"), 3);
             Assert.Equal(3e6, double.Parse(grandTotal.Elements("Year").ElementAt(1).Value, CultureInfo.InvariantCulture));
@@ -95,6 +96,11 @@ namespace RalnoTo.Questor.Tests
             Assert.Equal(project.GetTotalCapexCosts(), Number(capex, "Total"), 3);
             QFieldDevComponent restored = _manager.UndoChanges(pipeline, project);
             Assert.Equal(restored.CapexCost, schedule.AllComponents()[1].Cost, 3);
+
+            project.FieldDevProfile.Properties["GasProduction"].ResetToNull();
+            InvestmentProfile oilOnly = new InvestmentProfile(project, new RalnoTo.Questor.Domain.Opex.Opex(project));
+            oilOnly.Create();
+            Assert.Equal(100, InvestmentProfile.GetBoe(oilOnly), 6);
         }
 
         [Fact]

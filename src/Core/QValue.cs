@@ -187,7 +187,7 @@ namespace RalnoTo.Questor.Core
                 List<string> items = new List<string>();
                 foreach (object item in (Array)_value)
                 {
-                    items.Add(ItemToString(item, culture));
+                    items.Add(ItemToString(_type == QValueType.RealArray ? ToDisplayUnit((double)item) : item, culture));
                 }
                 return String.Join(ArraySeparator, items.ToArray());
             }
@@ -316,7 +316,8 @@ namespace RalnoTo.Questor.Core
                         for (int i = 0; i < items.Count; i++)
                         {
                             object item = _type == QValueType.BooleanArray ? (object)ParseBoolean((string)items[i]) : items[i];
-                            array.SetValue(Convert.ChangeType(item, ItemType(), culture), i);
+                            object converted = Convert.ChangeType(item, ItemType(), culture);
+                            array.SetValue(_type == QValueType.RealArray ? FromDisplayUnit((double)converted) : converted, i);
                         }
                         _value = array;
                     }

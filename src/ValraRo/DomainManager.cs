@@ -603,13 +603,14 @@ namespace RalnoTo.Questor.Domain
                     QUnitDatabase.SaveUserSet(FullFileName);
                     FilesToAdd.Add(FullFileName);
 
-                    Project.TopLeft = topleft;
+                    project.TopLeft = topleft;
 
                     // save project temporary file
                     FullFileName = Path.Combine(TempDirectory, project10FileName);
-                    var sw = new FileStream(FullFileName, FileMode.Create, FileAccess.Write);
-                    QProjectWriter2.WriteProject(Project, sw);
-                    sw.Close();
+                    using (var sw = new FileStream(FullFileName, FileMode.Create, FileAccess.Write))
+                    {
+                        QProjectWriter2.WriteProject(project, sw);
+                    }
 
                     FilesToAdd.Add(FullFileName);
 
@@ -618,7 +619,7 @@ namespace RalnoTo.Questor.Domain
                     {
                         using (FileStream projectSummaryFile = new FileStream(FullFileName, FileMode.Create, FileAccess.Write))
                         {
-                            QProjectSummaryWriter.WriteProjectSummary(Project, projectSummaryFile);
+                            QProjectSummaryWriter.WriteProjectSummary(project, projectSummaryFile);
                         }
                         FilesToAdd.Add(FullFileName);
                     }
@@ -630,9 +631,9 @@ namespace RalnoTo.Questor.Domain
                     }
 
                     // Save Decommissioning
-                    SaveDecommissioning(Project, TempDirectory, FilesToAdd);
+                    SaveDecommissioning(project, TempDirectory, FilesToAdd);
 
-                    var Schedule = Project.Scheduling as Schedule;
+                    var Schedule = project.Scheduling as Schedule;
                     if (Schedule != null)
                     {
                         // save scheduling temporary file
@@ -686,7 +687,7 @@ namespace RalnoTo.Questor.Domain
                     SaveDatabase(_DatabaseBinaries.OnshoreTech, FullFileName, FilesToAdd);
 
                     FullFileName = Path.Combine(TempDirectory, projectNotes);
-                    SaveProjectNotes(FullFileName, FilesToAdd);
+                    SaveProjectNotes(project, FullFileName, FilesToAdd);
                     
                     FullFileName = Path.Combine(TempDirectory, projectFileName);
                     SaveQ8CompatibilityProject(FullFileName, FilesToAdd);
@@ -748,7 +749,7 @@ namespace RalnoTo.Questor.Domain
             }
         }
 
-        private void SaveProjectNotes(string Filename, ArrayList FilesToAdd)
+        private void SaveProjectNotes(QFieldDevProject Project, string Filename, ArrayList FilesToAdd)
         {
             FarPoint.Win.Spread.FpSpread temp = Project.Notes as FarPoint.Win.Spread.FpSpread;
 
@@ -2049,10 +2050,10 @@ namespace RalnoTo.Questor.Domain
 
             public void WriteToFile(string Filename)
             {
-                FileStream output = new FileStream(Filename, FileMode.Create, FileAccess.Write);
+                using FileStream output = new FileStream(Filename, FileMode.Create, FileAccess.Write);
                 if (_Compressed)
                 {
-                    Stream extracted = QCompression.ExtractFirstFile(new MemoryStream(_BinaryImage));
+                    using Stream extracted = QCompression.ExtractFirstFile(new MemoryStream(_BinaryImage));
                     if (extracted != null)
                     {
                         byte[] buffer = new byte[4096];

@@ -140,6 +140,11 @@ namespace RalnoTo.Common.Persistence
             if (typeName != null)
             {
                 type = ResolveType(typeName);
+                if (!declaredType.IsAssignableFrom(type) || !(IsSimple(type) || typeof(IPersistable).IsAssignableFrom(type)
+                    || typeof(IDictionary).IsAssignableFrom(type) || typeof(IList).IsAssignableFrom(type)))
+                {
+                    throw new TypeLoadException("The persisted type " + typeName + " is not one that can be read as " + declaredType.FullName + ".");
+                }
             }
 
             if (type == typeof(string))
@@ -157,6 +162,17 @@ namespace RalnoTo.Common.Persistence
             if (IsSimple(type))
             {
                 return Convert.ChangeType(element.Value, type, _culture);
+            }
+
+            if (type.IsArray)
+            {
+                List<XElement> items = new List<XElement>(element.Elements("Item"));
+                Array array = Array.CreateInstance(type.GetElementType(), items.Count);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    array.SetValue(ReadValue(items[i], type.GetElementType()), i);
+                }
+                return array;
             }
 
             object instance = Activator.CreateInstance(type, true);
@@ -203,7 +219,7 @@ namespace RalnoTo.Common.Persistence
 
         /// <summary>
         /// Finds a type named as "Full.Type.Name@assembly.dll": among the loaded assemblies, else in the
-        /// named assembly, loaded by name or from the current folder.
+        /// named assembly, loaded by name.
         /// </summary>
         private static Type ResolveType(string typeName)
         {
@@ -222,15 +238,7 @@ namespace RalnoTo.Common.Persistence
 
             if (assemblyFile != null)
             {
-                Assembly assembly;
-                try
-                {
-                    assembly = Assembly.Load(Path.GetFileNameWithoutExtension(assemblyFile));
-                }
-                catch (IOException)
-                {
-                    assembly = Assembly.LoadFrom(Path.GetFullPath(assemblyFile));
-                }
+                Assembly assembly = Assembly.Load(Path.GetFileNameWithoutExtension(assemblyFile));
                 Type found = assembly.GetType(name);
                 if (found != null)
                 {

@@ -275,9 +275,9 @@ namespace RalnoTo.Questor.Domain.Component
         /// </summary>
         public virtual void CalculateMeOnly()
         {
-            _deferredCostValuesPutBack = _deferredCostValues.Count + _deferredDecommCostValues.Count + _deferredDecommDefaultCostValues.Count > 0;
-            if (_deferredCostValuesPutBack)
+            if (_deferredCostValues.Count + _deferredDecommCostValues.Count + _deferredDecommDefaultCostValues.Count > 0)
             {
+                _deferredCostValuesPutBack = true;
                 PutBackDeferredCostValues();
             }
 
@@ -342,8 +342,8 @@ namespace RalnoTo.Questor.Domain.Component
 
         /// <summary>
         /// Puts back the locked cost values read from a file (a container's sub-components' too), then
-        /// recalculates. Where the calculation before it put back none, the read held no locked item, and
-        /// every item is unlocked.
+        /// recalculates. Where no calculation since the last apply put any back, the read held no locked
+        /// item, and every item is unlocked.
         /// </summary>
         public void ApplyDeferredCostValues()
         {
@@ -351,6 +351,7 @@ namespace RalnoTo.Questor.Domain.Component
             {
                 PutBackDeferredCostValues();
             }
+            _deferredCostValuesPutBack = false;
             CalculateMeOnly();
         }
     }

@@ -70,7 +70,7 @@ namespace RalnoTo.Questor.Domain.Economics
             double[] opex = OpexTotals();
             for (int year = 0; year < oil.Length; year++)
             {
-                _sections["Production"][firstProductionYear + year] = oil[year] + gas[year] / 6;
+                _sections["Production"][firstProductionYear + year] = oil[year] + (year < gas.Length ? gas[year] : 0) / 6;
                 _sections["Opex"][firstProductionYear + year] = year + 1 < opex.Length ? opex[year + 1] : 0;
             }
             _sections["Decommissioning"][years - 1] = _project.GetTotalDecommCosts();

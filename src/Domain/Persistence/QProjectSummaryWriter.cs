@@ -252,7 +252,7 @@ namespace RalnoTo.Questor.Domain.Persistence
 
                     // Attributes
                     _writer.WriteAttributeString("Name", item.Value.Name);
-                    double val = item.Value.Cost;
+                    double val = item.Value.Cost * 1000000d;
                     _writer.WriteAttributeString("Cost", val.ToString(_culture));
 
                     _writer.WriteEndElement();

@@ -490,7 +490,7 @@ namespace RalnoTo.Questor.Domain.Persistence
                 ProjectXml.WriteEndElement();
             }
 
-            if (CostValue.LockUnitRate)
+            if (CostValue.LockUnitRate && !(CostValue.LockQuantity && CostValue.Type != QCostValue.QCostValueType.Percentage))
             {
                 WriteQuantityAndUnitRateQCostValueElements(ProjectXml, CostValue);
             }

@@ -31,11 +31,14 @@ namespace RalnoTo.Questor.Domain.Persistence
 				IgnoreProcessingInstructions = true, 
 				IgnoreWhitespace = true
 			};
-			XmlReader readerElements = XmlReader.Create(xmlPath, settings);
-
-			ReadTechnicalData(udc, readerElements);
-			readerElements = XmlReader.Create(xmlPath, settings);
-			ReadSubProjects(udc, readerElements);
+			using (XmlReader readerElements = XmlReader.Create(xmlPath, settings))
+			{
+				ReadTechnicalData(udc, readerElements);
+			}
+			using (XmlReader readerElements = XmlReader.Create(xmlPath, settings))
+			{
+				ReadSubProjects(udc, readerElements);
+			}
 			if (xmlnodQce != null)
 			{
 				ReadQCostEngine(udc as IQCostEngine, udc as IQTechnicalEngine, xmlnodQce);
@@ -217,9 +220,12 @@ namespace RalnoTo.Questor.Domain.Persistence
 				}
 			}
 
-			foreach (XmlElement xeChild in xmlLineItem.SelectNodes("LineItem"))
+			if (qcval != null)
 			{
-				LineItems(ref qcval, xeChild);
+				foreach (XmlElement xeChild in xmlLineItem.SelectNodes("LineItem"))
+				{
+					LineItems(ref qcval, xeChild);
+				}
 			}
 		}
 

@@ -100,6 +100,7 @@ namespace RalnoTo.Questor.Domain.Component.ProjectCosts
         {
             ProjectCostItem item = new ProjectCostItem(this, ProjectCostType.PostSanction);
             item.Properties["Id"].Parse("OwnersCost", true);
+            item.Properties["Enabled"].SetValue(ownersCost.IsEnabled);
             item.Properties["Percentage"].SetValue(ownersCost.Properties["Percentage"].ToDouble());
             ProjectCostItem.CorrectProperties(item.Properties, ProjectCostType.PostSanction, CurrencyConversionFactor);
             _postSanctionCosts.Add(item);
