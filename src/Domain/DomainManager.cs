@@ -285,10 +285,10 @@ namespace RalnoTo.Questor.Domain
             {
                 // Copy database to temp location
                 string DatabaseName=versionInfo.Name;
-                string ProjectDefaults = JetDBReader.ProjectDefaults.GetTechDBFilenameFromRegion(DatabaseName, offshore);
+                string CurrentDatabaseFilename = JetDBReader.ProjectDefaults.GetTechDBFilenameFromRegion(DatabaseName, offshore);
 
                 newDatabaseFileName = Path.GetTempFileName();
-                File.Copy(ProjectDefaults, newDatabaseFileName, true);
+                File.Copy(CurrentDatabaseFilename, newDatabaseFileName, true);
 
                 DatabaseUpdater updater;
                 if (offshore)
@@ -1462,7 +1462,7 @@ namespace RalnoTo.Questor.Domain
 
         private bool ValidateComponentProxy(QfdcPersisterProxy proxy)
         {
-            bool valid = false;
+            bool invalid = false;
             try
             {
                 Enum.Parse(typeof(ComponentType), proxy.ComponentType);
@@ -1470,9 +1470,9 @@ namespace RalnoTo.Questor.Domain
             }
             catch (ArgumentException)
             {
-                valid = true;
+                invalid = true;
             }
-            return !valid;
+            return !invalid;
         }
 
         private QFieldDevComponent CreateComponentFromProxy(QfdcPersisterProxy componentProxy,

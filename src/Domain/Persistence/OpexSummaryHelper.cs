@@ -26,8 +26,8 @@ namespace RalnoTo.Questor.Domain.Persistence
 		private double[] _wellCosts;
 		private double[] _co2EmissionCosts;
 
-		private const int _totalsColnn = 5;
-		private const int _dataCol1n = 6;
+		private const int _totalsColumn = 5;
+		private const int _firstYearColumn = 6;
 
 		public OpexSummaryHelper(IEnumerable<IOpexSummary> opexes)
 		{
@@ -160,13 +160,13 @@ namespace RalnoTo.Questor.Domain.Persistence
 				if (row >= 0)
 				{
 					//Total costs - always the same across all opexes
-					var value = (double)spreadSheet[row, _totalsColnn].Value;
+					var value = (double)spreadSheet[row, _totalsColumn].Value;
 					costs[yearNo] += value;
 
 					//Costs across years for each opex
 					for (var i = 1; i <= this._opexDurationYears; i++)
 					{
-						value = (double)spreadSheet[row, _dataCol1n + i - 1].Value;
+						value = (double)spreadSheet[row, _firstYearColumn + i - 1].Value;
 						costs[i] += value;
 					}
 				}

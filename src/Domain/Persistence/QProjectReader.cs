@@ -144,9 +144,9 @@ namespace RalnoTo.Questor.Domain.Persistence
 
 		private void LineItems(ref QCostValue qcvalMain, XmlElement xmlLineItem)
 		{
-			string strLineItemArgument = GetAttributeValue(xmlLineItem, "Name");
+			string strLineItemName = GetAttributeValue(xmlLineItem, "Name");
 			QCostValue qcval = null;
-			if (strLineItemArgument == "TotalCost")
+			if (strLineItemName == "TotalCost")
 			{
 				qcvalMain.CostValue = Convert.ToDouble(xmlLineItem.SelectSingleNode("Cost").InnerText,
 				                                       CultureInfo.InvariantCulture);
@@ -154,7 +154,7 @@ namespace RalnoTo.Questor.Domain.Persistence
 			}
 			else
 			{
-				qcval = (QCostValue) qcvalMain.LineItems[strLineItemArgument];
+				qcval = (QCostValue) qcvalMain.LineItems[strLineItemName];
 				if (qcval != null)
 				{
 					qcval.CostValue = Convert.ToDouble(xmlLineItem.SelectSingleNode("Cost").InnerText,

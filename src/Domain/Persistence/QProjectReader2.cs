@@ -37,16 +37,16 @@ internal static class QProjectReader2
         Settings.IgnoreProcessingInstructions = true;
         Settings.IgnoreWhitespace = true;
         var ProjectElementXml = XmlReader.Create(InputStream, Settings);
-        bool IsElementByItself;
+        bool NodeRead;
 
         do {
-            IsElementByItself = ProjectElementXml.Read();
+            NodeRead = ProjectElementXml.Read();
         }
-        while (IsElementByItself && (ProjectElementXml.NodeType != XmlNodeType.Element
+        while (NodeRead && (ProjectElementXml.NodeType != XmlNodeType.Element
                                      || ProjectElementXml.Name != "Project")); // goto Projects
 
 
-        if (IsElementByItself)   // A Project element was found.
+        if (NodeRead)   // A Project element was found.
         {
             string ProjectVersion = ProjectElementXml.GetAttribute("Version");
             string ApplicationVersion = ApplicationInfo.VersionText;
@@ -61,7 +61,7 @@ internal static class QProjectReader2
             Project = new QFieldDevProject();
             Project.PersisterComponentValueList = new List<QfdcPersisterProxy>();
             do {
-                IsElementByItself = ProjectXml.Read();
+                NodeRead = ProjectXml.Read();
                 if (ProjectXml.NodeType == XmlNodeType.Element) {
                     switch (ProjectXml.Name) {
                     case "TopLeft":
@@ -133,7 +133,7 @@ internal static class QProjectReader2
                     }
                 }
             }
-            while (IsElementByItself);
+            while (NodeRead);
 
             SetReferences(Project);
             if (Project.Contingency == null) {
@@ -160,9 +160,9 @@ internal static class QProjectReader2
         if (reader.NodeType == XmlNodeType.None) {
             reader.Read();
 
-            bool IsElementByItself;
+            bool NodeRead;
             do {
-                IsElementByItself = reader.Read();
+                NodeRead = reader.Read();
                 if (reader.NodeType == XmlNodeType.Element) {
                     var readerOfCosts = reader.ReadSubtree();
                     switch (reader.Name) { 
@@ -173,7 +173,7 @@ internal static class QProjectReader2
                     readerOfCosts.Close();
                 }
             }
-            while (IsElementByItself);
+            while (NodeRead);
 
             costs.AdjustToDefaults();
         }
@@ -183,9 +183,9 @@ internal static class QProjectReader2
         if (reader.NodeType == XmlNodeType.None) {
             reader.Read();
 
-            bool IsElementByItself;
+            bool NodeRead;
             do {
-                IsElementByItself = reader.Read();
+                NodeRead = reader.Read();
                 if (reader.NodeType == XmlNodeType.Element) {
                     var readerOfCosts = reader.ReadSubtree();
                     if (reader.Name == "ProjectCostItem") {
@@ -208,7 +208,7 @@ internal static class QProjectReader2
                     readerOfCosts.Close();
                 }
             }
-            while (IsElementByItself);
+            while (NodeRead);
         }
     }
 
@@ -216,9 +216,9 @@ internal static class QProjectReader2
         if(contingencyElementXml.NodeType == XmlNodeType.None) {
             contingencyElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do {
-            IsElementByItself = contingencyElementXml.Read();
+            NodeRead = contingencyElementXml.Read();
             if(contingencyElementXml.NodeType == XmlNodeType.Element) {
                 var PropertiesElementXml = contingencyElementXml.ReadSubtree();
                 if(contingencyElementXml.Name == "Properties") // goto Contingency.Properties
@@ -228,7 +228,7 @@ internal static class QProjectReader2
                 PropertiesElementXml.Close();
             }
         }
-        while(IsElementByItself);
+        while(NodeRead);
     }
     private static void ReadOwnersCost(OwnersCost ownersCost, XmlReader OwnersCostElementXml)
     {
@@ -236,10 +236,10 @@ internal static class QProjectReader2
         {
             OwnersCostElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do
         {
-            IsElementByItself = OwnersCostElementXml.Read();
+            NodeRead = OwnersCostElementXml.Read();
             if (OwnersCostElementXml.NodeType == XmlNodeType.Element)
             {
                 var PropertiesElementXml = OwnersCostElementXml.ReadSubtree();
@@ -250,7 +250,7 @@ internal static class QProjectReader2
                 PropertiesElementXml.Close();
             }
         }
-        while (IsElementByItself);
+        while (NodeRead);
 
         ownersCost.SetDefaultIsOwnersCostEnabled(ownersCost.IsEnabled);
     }
@@ -258,9 +258,9 @@ internal static class QProjectReader2
         if(FieldLevelElementXml.NodeType == XmlNodeType.None) {
             FieldLevelElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do {
-            IsElementByItself = FieldLevelElementXml.Read();
+            NodeRead = FieldLevelElementXml.Read();
             if(FieldLevelElementXml.NodeType == XmlNodeType.Element) {
                 var PropertiesElementXml = FieldLevelElementXml.ReadSubtree();
                 if(FieldLevelElementXml.Name == "Properties") // goto ProductionProfile.Properties
@@ -270,16 +270,16 @@ internal static class QProjectReader2
                 PropertiesElementXml.Close();
             }
         }
-        while(IsElementByItself);
+        while(NodeRead);
     }
 
     private static void ReadOpex(OpexStore opex, XmlReader OpexElementXml) {
         if(OpexElementXml.NodeType == XmlNodeType.None) {
             OpexElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do {
-            IsElementByItself = OpexElementXml.Read();
+            NodeRead = OpexElementXml.Read();
             if(OpexElementXml.NodeType == XmlNodeType.Element) {
                 var OpexValueElementXml = OpexElementXml.ReadSubtree();
                 if(OpexElementXml.Name == "OpexValue") // goto Project.Opex.OpexValue
@@ -289,12 +289,12 @@ internal static class QProjectReader2
                 OpexValueElementXml.Close();
             }
         }
-        while(IsElementByItself);
+        while(NodeRead);
     }
 
     private static void ReadOpexValue(OpexStore opex, XmlReader OpexValueElementXml) {
-        bool IsElementByItself = OpexValueElementXml.Read();
-        if(IsElementByItself) {
+        bool NodeRead = OpexValueElementXml.Read();
+        if(NodeRead) {
             if(OpexValueElementXml.NodeType == XmlNodeType.Element) {
                 if(OpexValueElementXml.Name == "OpexValue") {
                     var opexType = int.Parse(OpexValueElementXml.GetAttribute("Type"));
@@ -302,7 +302,7 @@ internal static class QProjectReader2
                     var opexIsYearly = opexYearlyStr != null ? (opexYearlyStr == "1") : false;
                     var opexValue = new OpexValue((QValueType)opexType, opexIsYearly);
                     do {
-                        IsElementByItself = OpexValueElementXml.Read();
+                        NodeRead = OpexValueElementXml.Read();
                         if (OpexValueElementXml.NodeType == XmlNodeType.Element) {
                             var ChildElementSubTree = OpexValueElementXml.ReadSubtree();
                             switch (OpexValueElementXml.Name) {
@@ -317,7 +317,7 @@ internal static class QProjectReader2
                             }
                             ChildElementSubTree.Close();
                         }
-                    } while (IsElementByItself);
+                    } while (NodeRead);
 
                     opex.Add(opexValue);
                 }
@@ -329,9 +329,9 @@ internal static class QProjectReader2
         if(ComponentListElementXml.NodeType == XmlNodeType.None) {
             ComponentListElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do {
-            IsElementByItself = ComponentListElementXml.Read();
+            NodeRead = ComponentListElementXml.Read();
             if(ComponentListElementXml.NodeType == XmlNodeType.Element) {
                 var ComponentElementXml = ComponentListElementXml.ReadSubtree();
                 if(ComponentListElementXml.Name == "Component") {
@@ -343,7 +343,7 @@ internal static class QProjectReader2
                 ComponentElementXml.Close();
             }
         }
-        while(IsElementByItself);
+        while(NodeRead);
     }
 
     public static QFieldDevComponent CreateComponent(QFieldDevProject Project, XmlReader ComponentElementXml) {
@@ -355,15 +355,15 @@ internal static class QProjectReader2
         }
         if(found && ComponentElementXml.NodeType == XmlNodeType.Element) {
             if(ComponentElementXml.Name == "Component") {
-                var carrierName = ComponentElementXml.GetAttribute("Name");
-                if(carrierName != null) // goto Project.Component
+                var componentName = ComponentElementXml.GetAttribute("Name");
+                if(componentName != null) // goto Project.Component
                 {
                     try {
                         var type = ReadAttribute(ComponentElementXml, "Type", ComponentType.Invalid);
                         var ID = ReadAttribute(ComponentElementXml, "ID", string.Empty);
                         var specificType = ReadAttribute(ComponentElementXml, "SpecificType", SpecificType.Invalid);
                         ReadAttribute(ComponentElementXml, "SubComponentType", 0); //for testing only now
-                        Component = ComponentCreator.Instance().Create(type, carrierName, ID, Project, specificType);
+                        Component = ComponentCreator.Instance().Create(type, componentName, ID, Project, specificType);
                         var ComponentElementDataXml = ComponentElementXml.ReadSubtree();
                         ReadComponentData(Component, ComponentElementDataXml);
                         ComponentElementDataXml.Close();
@@ -382,9 +382,9 @@ internal static class QProjectReader2
         bool found = ComponentElementXml.Read();
         if(found && ComponentElementXml.NodeType == XmlNodeType.Element) {
             if(ComponentElementXml.Name == "Component") {
-                bool IsElementByItself;
+                bool NodeRead;
                 do {
-                    IsElementByItself = ComponentElementXml.Read();
+                    NodeRead = ComponentElementXml.Read();
                     if(ComponentElementXml.NodeType == XmlNodeType.Element) {
                         var ElementXml = ComponentElementXml.ReadSubtree();
                         switch(ComponentElementXml.Name) {
@@ -426,7 +426,7 @@ internal static class QProjectReader2
                         ElementXml.Close();
                     }
                 }
-                while(IsElementByItself);
+                while(NodeRead);
             }
         }
     }
@@ -442,9 +442,9 @@ internal static class QProjectReader2
         if(PropertiesElementXml.NodeType == XmlNodeType.None) {
             PropertiesElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do {
-            IsElementByItself = PropertiesElementXml.Read();
+            NodeRead = PropertiesElementXml.Read();
             if(PropertiesElementXml.NodeType == XmlNodeType.Element) {
                 var QValueElementXml = PropertiesElementXml.ReadSubtree();
                 if(PropertiesElementXml.Name == "QValue") // goto Component.QValue
@@ -454,7 +454,7 @@ internal static class QProjectReader2
                 QValueElementXml.Close();
             }
         }
-        while(IsElementByItself);
+        while(NodeRead);
     }
 
 
@@ -589,9 +589,9 @@ internal static class QProjectReader2
         if(CostValueListElementXml.NodeType == XmlNodeType.None) {
             CostValueListElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do {
-            IsElementByItself = CostValueListElementXml.Read();
+            NodeRead = CostValueListElementXml.Read();
             if(CostValueListElementXml.NodeType == XmlNodeType.Element) {
                 var CostValueElementXml = CostValueListElementXml.ReadSubtree();
                 if(CostValueListElementXml.Name == "QCostValue") // goto Component.QCostValue
@@ -603,16 +603,16 @@ internal static class QProjectReader2
                 CostValueElementXml.Close();
             }
         }
-        while(IsElementByItself);
+        while(NodeRead);
     }
 
     private static void ReadQCostValue(QCostValueProxy Proxy, XmlReader CostValueElementXml) {
         bool found = CostValueElementXml.Read();
         if(found && CostValueElementXml.NodeType == XmlNodeType.Element) {
             if(CostValueElementXml.Name == "QCostValue") {
-                var carrierName = CostValueElementXml.GetAttribute("Name");
-                if(carrierName != null) {
-                    Proxy.Name = carrierName;
+                var costValueName = CostValueElementXml.GetAttribute("Name");
+                if(costValueName != null) {
+                    Proxy.Name = costValueName;
                     Proxy.DisplayName = ReadAttribute(CostValueElementXml, "LineItemTitle", string.Empty);
                     Proxy.LockedQuantity = ReadAttribute(CostValueElementXml, "LockedQuantity", false);
                     Proxy.LockedProductivityTerrainFactor = ReadAttribute(CostValueElementXml, "LockedProductivityTerrainFactor", false);
@@ -625,9 +625,9 @@ internal static class QProjectReader2
                     Proxy.LockedCapexPc = ReadAttribute(CostValueElementXml, "LockedCapexPc", false);
                     Proxy.QuantityUnitOfMeasure = ReadAttribute(CostValueElementXml, "QuantityUnitAbbr", string.Empty);
                     Proxy.Unit = (int)ReadAttribute(CostValueElementXml, "Unit", default(QUnitID));
-                    bool IsElementByItself;
+                    bool NodeRead;
                     do {
-                        IsElementByItself = CostValueElementXml.Read();
+                        NodeRead = CostValueElementXml.Read();
                         if(CostValueElementXml.NodeType == XmlNodeType.Element) {
                             switch(CostValueElementXml.Name) {
                                 case "Quantity": var val0 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.Quantity = val0; break; //goto QCostValue.Quantity<end>
@@ -654,15 +654,15 @@ internal static class QProjectReader2
                                 case "Total": var val9 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.Cost = val9; break;
                                 case "Percentage": var val10 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.Percentage = val10; break;
                                 case "ElementCostValueComment":
-                                    var m_XmlTreeStore = CostValueElementXml.ReadSubtree();
-                                    ReadCostValueComment(Proxy.UserComments, m_XmlTreeStore);
-                                    m_XmlTreeStore.Close();
+                                    var commentXml = CostValueElementXml.ReadSubtree();
+                                    ReadCostValueComment(Proxy.UserComments, commentXml);
+                                    commentXml.Close();
                                     break;
                                 default: break; //goto QCostValue.QCostValue<end>
                             }
                         }
                     }
-                    while(IsElementByItself);
+                    while(NodeRead);
                 }
             }
         }
@@ -686,16 +686,16 @@ internal static class QProjectReader2
         if(LinkElementXml.NodeType == XmlNodeType.None) {
             LinkElementXml.Read();
         }
-        bool IsElementByItself;
+        bool NodeRead;
         do {
-            IsElementByItself = LinkElementXml.Read();
+            NodeRead = LinkElementXml.Read();
             if(LinkElementXml.NodeType == XmlNodeType.Element) {
                 if(LinkElementXml.Name == "ComponentID") {
                     LinkList.Add(LinkElementXml.ReadString());
                 }
             }
         }
-        while(IsElementByItself);
+        while(NodeRead);
     }
 
     public static void ReadSubProject(QFieldDevComponent Component, XmlReader SubProjectElementXml) {
@@ -705,9 +705,9 @@ internal static class QProjectReader2
                 SubProjectElementXml.Read();
             }
             var projectName = ReadAttribute(SubProjectElementXml, "Name", string.Empty);
-            bool IsElementByItself;
+            bool NodeRead;
             do {
-                IsElementByItself = SubProjectElementXml.Read();
+                NodeRead = SubProjectElementXml.Read();
                 if(SubProjectElementXml.NodeType == XmlNodeType.Element) {
                     var ComponentElementXml = SubProjectElementXml.ReadSubtree();
                     if(SubProjectElementXml.Name == "Component") // goto Project[]
@@ -721,7 +721,7 @@ internal static class QProjectReader2
                     ComponentElementXml.Close();
                 }
             }
-            while(IsElementByItself);
+            while(NodeRead);
             SetReferences(Component.SubProject);
         }
     }
@@ -735,15 +735,15 @@ internal static class QProjectReader2
             }
             if(found && SubComponentElementXml.NodeType == XmlNodeType.Element) {
                 if(SubComponentElementXml.Name == "Component") {
-                    var carrierName = SubComponentElementXml.GetAttribute("Name");
-                    if(carrierName != null) // goto ParentComponent.SubProject.Component
+                    var componentName = SubComponentElementXml.GetAttribute("Name");
+                    if(componentName != null) // goto ParentComponent.SubProject.Component
                     {
                         try {
                             var type = ReadAttribute(SubComponentElementXml, "Type", ComponentType.Invalid);
                             var ID = ReadAttribute(SubComponentElementXml, "ID", string.Empty);
                             var specificType = ReadAttribute(SubComponentElementXml, "SpecificType", SpecificType.Invalid);
                             var subComponentType = ReadAttribute(SubComponentElementXml, "SubComponentType", 0);
-                            SubComponent = ((IContainerComponent)ParentComponent).CreateSubComponent(subComponentType, carrierName);
+                            SubComponent = ((IContainerComponent)ParentComponent).CreateSubComponent(subComponentType, componentName);
                             if(SubComponent != null) {
                                 SubComponent.ComponentType = type;
                                 SubComponent.SubComponentSubType = subComponentType;
@@ -773,15 +773,15 @@ internal static class QProjectReader2
             }
             if(found && DecommSubComponentElementXml.NodeType == XmlNodeType.Element) {
                 if(DecommSubComponentElementXml.Name == "Component") {
-                    var carrierName = DecommSubComponentElementXml.GetAttribute("Name");
-                    if(carrierName != null) // goto ParentComponent.SubProject.Component
+                    var componentName = DecommSubComponentElementXml.GetAttribute("Name");
+                    if(componentName != null) // goto ParentComponent.SubProject.Component
                     {
                         try {
                             var type = ReadAttribute(DecommSubComponentElementXml, "Type", ComponentType.Invalid);
                             var ID = ReadAttribute(DecommSubComponentElementXml, "ID", string.Empty);
                             var specificType = ReadAttribute(DecommSubComponentElementXml, "SpecificType", SpecificType.Invalid);
                             var subComponentType = ReadAttribute(DecommSubComponentElementXml, "SubComponentType", 0);
-                            DecommSubComponent = ((IQDecommContainerComponent)ParentComponent).CreateSubComponent(subComponentType, carrierName);
+                            DecommSubComponent = ((IQDecommContainerComponent)ParentComponent).CreateSubComponent(subComponentType, componentName);
                             if(DecommSubComponent != null) {
                                 DecommSubComponent.ComponentType = type;
                                 DecommSubComponent.ID = ID;
@@ -808,9 +808,9 @@ internal static class QProjectReader2
                 DecommSubProjectElementXml.Read();
             }
             var projectName = ReadAttribute(DecommSubProjectElementXml, "Name", string.Empty);
-            bool IsElementByItself;
+            bool NodeRead;
             do {
-                IsElementByItself = DecommSubProjectElementXml.Read();
+                NodeRead = DecommSubProjectElementXml.Read();
                 if(DecommSubProjectElementXml.NodeType == XmlNodeType.Element) {
                     var ComponentElementXml = DecommSubProjectElementXml.ReadSubtree();
                     if(DecommSubProjectElementXml.Name == "Component") // goto Project[]
@@ -824,7 +824,7 @@ internal static class QProjectReader2
                     ComponentElementXml.Close();
                 }
             }
-            while(IsElementByItself);
+            while(NodeRead);
             SetReferences(Component.DecommSubProject);
         }
     }

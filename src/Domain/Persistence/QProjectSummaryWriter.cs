@@ -110,54 +110,54 @@ namespace RalnoTo.Questor.Domain.Persistence
         {
             _writer.WriteStartElement("ProfileDetails");
 
-            WriteProfilePropery("DevelopmentConcept", "ConceptName");
-            WriteProfilePropery("GasPeakWellFlow");
-            WriteProfilePropery("GasReserves");
-            WriteProfilePropery("GasWellProd");
-            WriteProfilePropery("GOR");
-            WriteProfilePropery("LGR");
-            WriteProfilePropery("OilDensity");
-            WriteProfilePropery("OilPeakWellFlow");
-            WriteProfilePropery("OilReserves");
-            WriteProfilePropery("OilWellProd");
-            WriteProfilePropery("ResDepthTop");
-            WriteProfilePropery("ResLength");
-            WriteProfilePropery("ResPressure");
-            WriteProfilePropery("ResWidth");
-            WriteProfilePropery("WaterDepth");
-            WriteProfilePropery("H2SContent");
-            WriteProfilePropery("CO2Content");
-            WriteProfilePropery("MaximumDrillingStepout");
-            WriteProfilePropery("MaximumWellDeviation");
-            WriteProfilePropery("WaxyCrude");
-            WriteProfilePropery("Terrain");
-            WriteProfilePropery("OnstreamDays");
-            WriteProfilePropery("YearsToPlateau");
-            WriteProfilePropery("FieldLife");
-            WriteProfilePropery("PlateauDuration");
-            WriteProfilePropery("OilPlateauRate");
-            WriteProfilePropery("GasPlateauRate");
-            WriteProfilePropery("OilProductionDesignRate");
-            WriteProfilePropery("GasProductionDesignRate");
-            WriteProfilePropery("GasInjectionRate");
-            WriteProfilePropery("WaterInjectionRate");
-            WriteProfilePropery("NumberProducingWells");
-            WriteProfilePropery("NumberGasInjectors");
-            WriteProfilePropery("NumberWaterInjectors");
-            WriteProfilePropery("DesignWellheadPressure");
-            WriteProfilePropery("FlowingWellheadPressure");
-            WriteProfilePropery("FlowingWellheadTemperature");
-            WriteProfilePropery("GasLiftPressure");
-            WriteProfilePropery("WaterInjectionPressure");
-            WriteProfilePropery("GasInjectionPressure");
-            WriteProfilePropery("AssociatedGasDesignRate");
-            WriteProfilePropery("AssociatedLiquidDesignRate");
-            WriteProfilePropery("DistanceToInfrastructure");
+            WriteProfileProperty("DevelopmentConcept", "ConceptName");
+            WriteProfileProperty("GasPeakWellFlow");
+            WriteProfileProperty("GasReserves");
+            WriteProfileProperty("GasWellProd");
+            WriteProfileProperty("GOR");
+            WriteProfileProperty("LGR");
+            WriteProfileProperty("OilDensity");
+            WriteProfileProperty("OilPeakWellFlow");
+            WriteProfileProperty("OilReserves");
+            WriteProfileProperty("OilWellProd");
+            WriteProfileProperty("ResDepthTop");
+            WriteProfileProperty("ResLength");
+            WriteProfileProperty("ResPressure");
+            WriteProfileProperty("ResWidth");
+            WriteProfileProperty("WaterDepth");
+            WriteProfileProperty("H2SContent");
+            WriteProfileProperty("CO2Content");
+            WriteProfileProperty("MaximumDrillingStepout");
+            WriteProfileProperty("MaximumWellDeviation");
+            WriteProfileProperty("WaxyCrude");
+            WriteProfileProperty("Terrain");
+            WriteProfileProperty("OnstreamDays");
+            WriteProfileProperty("YearsToPlateau");
+            WriteProfileProperty("FieldLife");
+            WriteProfileProperty("PlateauDuration");
+            WriteProfileProperty("OilPlateauRate");
+            WriteProfileProperty("GasPlateauRate");
+            WriteProfileProperty("OilProductionDesignRate");
+            WriteProfileProperty("GasProductionDesignRate");
+            WriteProfileProperty("GasInjectionRate");
+            WriteProfileProperty("WaterInjectionRate");
+            WriteProfileProperty("NumberProducingWells");
+            WriteProfileProperty("NumberGasInjectors");
+            WriteProfileProperty("NumberWaterInjectors");
+            WriteProfileProperty("DesignWellheadPressure");
+            WriteProfileProperty("FlowingWellheadPressure");
+            WriteProfileProperty("FlowingWellheadTemperature");
+            WriteProfileProperty("GasLiftPressure");
+            WriteProfileProperty("WaterInjectionPressure");
+            WriteProfileProperty("GasInjectionPressure");
+            WriteProfileProperty("AssociatedGasDesignRate");
+            WriteProfileProperty("AssociatedLiquidDesignRate");
+            WriteProfileProperty("DistanceToInfrastructure");
 
             _writer.WriteEndElement();
         }
 
-        private void WriteProfilePropery(string propertyName, string linkName)
+        private void WriteProfileProperty(string propertyName, string linkName)
         {
             string text = string.Format("/Project/FieldLevel/Properties/QValue[@Name='{0}']", linkName);
 
@@ -167,9 +167,9 @@ namespace RalnoTo.Questor.Domain.Persistence
             _writer.WriteEndElement();
         }
 
-        private void WriteProfilePropery(string propertyName)
+        private void WriteProfileProperty(string propertyName)
         {
-            WriteProfilePropery(propertyName, propertyName);
+            WriteProfileProperty(propertyName, propertyName);
         }
 
         private void WriteComponents()
