@@ -315,7 +315,7 @@ namespace RalnoTo.Questor.Core
                         Array array = Array.CreateInstance(ItemType(), items.Count);
                         for (int i = 0; i < items.Count; i++)
                         {
-                            object item = _type == QValueType.BooleanArray ? (object)ParseBoolean((string)items[i]) : items[i];
+                            object item = _type == QValueType.BooleanArray ? ParseBoolean((string)items[i]) : items[i];
                             object converted = Convert.ChangeType(item, ItemType(), culture);
                             array.SetValue(_type == QValueType.RealArray ? FromDisplayUnit((double)converted) : converted, i);
                         }

@@ -910,8 +910,6 @@ namespace RalnoTo.Questor.Domain
         {
             PrepareCurrentDirectoryForPersistence();
 
-            string sVersion = ApplicationInfo.VersionText;
-
             // Keep track of the filename
             _projectFilename = filePath;
 
@@ -1480,7 +1478,7 @@ namespace RalnoTo.Questor.Domain
         {
             log.Debug("Creating: " + componentProxy.Name);
             bool invalidComponent = false;
-            ComponentType componentType = (ComponentType)0;
+            ComponentType componentType = ComponentType.Invalid;
             SpecificType specificType = (SpecificType)(-1);
             try
             {
@@ -1649,7 +1647,7 @@ namespace RalnoTo.Questor.Domain
         {
             if (parentComponent.SubProject != null)
             {
-                QFieldDevSubProject subProject = (QFieldDevSubProject)parentComponent.SubProject;
+                QFieldDevSubProject subProject = parentComponent.SubProject;
                 if (subProject.PersisterComponentValueList == null)
                 {
                     return;
@@ -1689,7 +1687,7 @@ namespace RalnoTo.Questor.Domain
         {
             if (parentComponent.DecommSubProject != null)
             {
-                QFieldDevSubProject subProject = (QFieldDevSubProject)parentComponent.DecommSubProject;
+                QFieldDevSubProject subProject = parentComponent.DecommSubProject;
                 if (subProject.PersisterComponentValueList == null)
                 {
                     return;

@@ -27,7 +27,7 @@ namespace RalnoTo.Questor.Domain.Component
         {
             _Enumerator = _schematicLinks.GetEnumerator();
 
-            return (IEnumerator)this;
+            return this;
         }
 
         public void Reset()

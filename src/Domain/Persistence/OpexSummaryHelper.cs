@@ -154,7 +154,7 @@ namespace RalnoTo.Questor.Domain.Persistence
 
 			foreach (IOpexSummary summary in this._opexes)
 			{
-				var spreadSheet = ((Cells)(summary.OpexSheet.Cells));
+				var spreadSheet = summary.OpexSheet.Cells;
 				var row = getRowMethod(summary);
 
 				if (row >= 0)

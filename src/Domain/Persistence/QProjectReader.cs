@@ -51,7 +51,6 @@ namespace RalnoTo.Questor.Domain.Persistence
 
 		private static void ReadQTechnicalEngine(IQTechnicalEngine qte, XmlNode xmlnodQTE)
 		{
-			new XmlDocument();
 			foreach (XmlNode node in xmlnodQTE.ChildNodes)
 			{
 				string strPropertyName = node.Name;
@@ -130,7 +129,6 @@ namespace RalnoTo.Questor.Domain.Persistence
 
 		private void ReadQCostEngine(IQCostEngine qce, IQTechnicalEngine qte, XmlNode xmlnodQCE)
 		{
-			new XmlDocument();
 			foreach (XmlNode genericNode in xmlnodQCE.ChildNodes)
 			{
 				if (genericNode.Name == "LineItem")

@@ -311,7 +311,7 @@ internal static class QProjectReader2
                                     var subTree = OpexValueElementXml.ReadSubtree();
                                     UserComment comment = ReadUserComment(subTree);
                                     subTree.Close();
-                                    ((IUserComment)opexValue).UserComment = comment;
+                                    opexValue.UserComment = comment;
                                     break;
                                 default: break; //goto Project.OpexValue<end>
                             }
@@ -541,7 +541,7 @@ internal static class QProjectReader2
                         if (valid)
                         {
                             property.IsLocked = isLocked;
-                            ((IUserComment)property).UserComment = null;
+                            property.UserComment = null;
                         }
 
                         do
@@ -630,29 +630,25 @@ internal static class QProjectReader2
                         NodeRead = CostValueElementXml.Read();
                         if(CostValueElementXml.NodeType == XmlNodeType.Element) {
                             switch(CostValueElementXml.Name) {
-                                case "Quantity": var val0 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.Quantity = val0; break; //goto QCostValue.Quantity<end>
+                                case "Quantity": Proxy.Quantity = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); break; //goto QCostValue.Quantity<end>
                                 case "ProductivityTerrainFactor":
-                                    var val1 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
-                                    Proxy.ProductivityTerrainFactor = val1;
+                                    Proxy.ProductivityTerrainFactor = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
                                     break;
                                 case "ManHoursPerUnit":
-                                    var val2 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
-                                    Proxy.ManHoursPerUnit = val2;
+                                    Proxy.ManHoursPerUnit = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
                                     break;
-                                case "ManHours": var val3 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.ManHours = val3; break;
+                                case "ManHours": Proxy.ManHours = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); break;
                                 case "ManHourCostTerrainFactor":
-                                    var val4 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
-                                    Proxy.ManHourCostTerrainFactor = val4;
+                                    Proxy.ManHourCostTerrainFactor = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
                                     break;
                                 case "UnitRatePerManHour":
-                                    var val5 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
-                                    Proxy.UnitRatePerManHour = val5;
+                                    Proxy.UnitRatePerManHour = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture);
                                     break;
-                                case "UnitRate": var val6 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.UnitRate = val6; break;
-                                case "CapexCost": var val7 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.CapexCost = val7; break;
-                                case "CapexPc": var val8 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.CapexPc = val8; break;
-                                case "Total": var val9 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.Cost = val9; break;
-                                case "Percentage": var val10 = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); Proxy.Percentage = val10; break;
+                                case "UnitRate": Proxy.UnitRate = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); break;
+                                case "CapexCost": Proxy.CapexCost = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); break;
+                                case "CapexPc": Proxy.CapexPc = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); break;
+                                case "Total": Proxy.Cost = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); break;
+                                case "Percentage": Proxy.Percentage = double.Parse(CostValueElementXml.ReadString(), _InvariantCulture); break;
                                 case "ElementCostValueComment":
                                     var commentXml = CostValueElementXml.ReadSubtree();
                                     ReadCostValueComment(Proxy.UserComments, commentXml);
@@ -704,7 +700,6 @@ internal static class QProjectReader2
             if(SubProjectElementXml.NodeType == XmlNodeType.None) {
                 SubProjectElementXml.Read();
             }
-            var projectName = ReadAttribute(SubProjectElementXml, "Name", string.Empty);
             bool NodeRead;
             do {
                 NodeRead = SubProjectElementXml.Read();
@@ -807,7 +802,6 @@ internal static class QProjectReader2
             if(DecommSubProjectElementXml.NodeType == XmlNodeType.None) {
                 DecommSubProjectElementXml.Read();
             }
-            var projectName = ReadAttribute(DecommSubProjectElementXml, "Name", string.Empty);
             bool NodeRead;
             do {
                 NodeRead = DecommSubProjectElementXml.Read();

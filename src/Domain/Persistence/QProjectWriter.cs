@@ -87,7 +87,7 @@ namespace RalnoTo.Questor.Domain.Persistence
                         writeValues.Add(qv);
                     }
                 }
-                QValue aliasQV = (qp["Alias"]);
+                QValue aliasQV = qp["Alias"];
                 string alias = udc.Alias;
                 if (aliasQV != null)
                     writeValues.Add(aliasQV);
@@ -151,8 +151,7 @@ namespace RalnoTo.Questor.Domain.Persistence
                 writer.WriteAttributeString("Name", child);
 
                 writer.WriteStartElement("Cost");
-                double val = (qc.CostValue == null) ? 0 : (double)qc.CostValue;
-                writer.WriteString(((val).ToString(CultureInfo.InvariantCulture)));
+                writer.WriteString(qc.CostValue.ToString(CultureInfo.InvariantCulture));
                 writer.WriteEndElement(); // Matches Cost
 
                 if (qc.Type != QCostValue.QCostValueType.Subtotal)

@@ -120,8 +120,7 @@ namespace RalnoTo.Questor.Domain.Persistence
         private static void WriteOpexValue(OpexValue oValue, XmlWriter ProjectXml)
         {
             ProjectXml.WriteStartElement("OpexValue");
-            QValue tempType = oValue.Properties["Value"];
-            ProjectXml.WriteAttributeString("Type", IntToString((int)tempType.Type));
+            ProjectXml.WriteAttributeString("Type", IntToString((int)oValue.Properties["Value"].Type));
 
             if (oValue.Properties.ItemExists("Year"))
                 ProjectXml.WriteAttributeString("Yearly", "1");
@@ -177,11 +176,8 @@ namespace RalnoTo.Questor.Domain.Persistence
 
             ProjectXml.WriteAttributeString("ID", Component.ID);
 
-            List<QFieldDevComponent> tempLinkList = Component.InboundLinks;
-            WriteComponentLinks("InboundLinks", tempLinkList, ProjectXml);
-
-            tempLinkList = Component.OutboundLinks;
-            WriteComponentLinks("OutboundLinks", tempLinkList, ProjectXml);
+            WriteComponentLinks("InboundLinks", Component.InboundLinks, ProjectXml);
+            WriteComponentLinks("OutboundLinks", Component.OutboundLinks, ProjectXml);
 
             var technicalComponent = Component as IQTechnicalEngine;
             if (technicalComponent != null)
