@@ -166,13 +166,9 @@ namespace RalnoTo.Common.Persistence
 
             if (type.IsArray)
             {
-                List<XElement> items = new List<XElement>(element.Elements("Item"));
-                Array array = Array.CreateInstance(type.GetElementType(), items.Count);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    array.SetValue(ReadValue(items[i], type.GetElementType()), i);
-                }
-                return array;
+                ArrayList items = new ArrayList();
+                ReadItems(element, type, items);
+                return items.ToArray(type.GetElementType());
             }
 
             object instance = Activator.CreateInstance(type, true);
@@ -191,18 +187,22 @@ namespace RalnoTo.Common.Persistence
             }
             else if (instance is IList)
             {
-                Type itemType = ListItemType(type);
-                IList list = (IList)instance;
-                foreach (XElement item in element.Elements("Item"))
-                {
-                    list.Add(ReadValue(item, itemType));
-                }
+                ReadItems(element, type, (IList)instance);
             }
             else
             {
                 throw new NotSupportedException("The XML persister cannot read a value of type " + type.FullName + ".");
             }
             return instance;
+        }
+
+        private static void ReadItems(XElement element, Type listType, IList list)
+        {
+            Type itemType = ListItemType(listType);
+            foreach (XElement item in element.Elements("Item"))
+            {
+                list.Add(ReadValue(item, itemType));
+            }
         }
 
         private static void ReadObject(XElement element, object persistable)
